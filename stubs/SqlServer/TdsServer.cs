@@ -72,7 +72,11 @@ namespace SqlServer
                         else if (header[0] == 0x10)
                             Send(stream, LoginReply());
                         else if (header[0] == 0x01)
-                            Send(stream, RunBatch(Encoding.Unicode.GetString(message, BitConverter.ToInt32(message, 0), message.Length - BitConverter.ToInt32(message, 0))));
+                        {
+                            //the SQL text follows the ALL_HEADERS block, whose length comes first
+                            int headersLength = BitConverter.ToInt32(message, 0);
+                            Send(stream, RunBatch(Encoding.Unicode.GetString(message, headersLength, message.Length - headersLength)));
+                        }
                     }
                 }
                 catch (Exception)
