@@ -50,11 +50,10 @@ namespace WelreRiaClient.Classes
             var descriptionColumn = string.Empty;
             if (!string.IsNullOrEmpty(ColumnDescriptionName))
             {
-                descriptionColumn = "k." + ToIdentifier(ColumnDescriptionName);
+                descriptionColumn = (string.IsNullOrEmpty(TableNameDescription) ? "k." : "d.") + ToIdentifier(ColumnDescriptionName);
                 if (!string.IsNullOrEmpty(TableNameDescription))
                 {
                     var linkColumn = ToIdentifier(string.IsNullOrEmpty(DescriptionLinkColumnName) ? ColumnKeyName : DescriptionLinkColumnName);
-                    descriptionColumn = "d." + ToIdentifier(ColumnDescriptionName);
                     from += " LEFT JOIN " + ToTableName(TableNameDescription) + " d ON k." + linkColumn + " = d." + linkColumn;
                 }
                 sql += ", " + descriptionColumn;
