@@ -251,7 +251,7 @@ namespace WelreRia.GuiGenerator
 
         public static List<ParameterField> DeserialiseCrystalParameters(byte[] data)
         {
-            if (data == null)
+            if (data == null || data.Length == 0)
                 return new List<ParameterField>();
 
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<ParameterField>));	
@@ -469,7 +469,7 @@ namespace WelreRia.GuiGenerator
                 return;
 
             int pos = aValue.IndexOf("#:#", StringComparison.Ordinal);
-            if (pos > 0)
+            if (pos >= 0)
             {
                 startValue = aValue.Substring(0, pos);
                 int length = aValue.Length - pos - 3;

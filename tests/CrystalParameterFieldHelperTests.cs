@@ -178,6 +178,7 @@ namespace Tests
             Assert.Equal(new[] { "Region", "Period", "Unused", "Pm-Region" }, copy.Select(f => f.Name));
             Assert.Equal(new[] { ParameterValueKind.StringParameter, ParameterValueKind.DateParameter, ParameterValueKind.NumberParameter, ParameterValueKind.StringParameter }, copy.Select(f => f.ParameterValueType));
             Assert.Equal(ParameterFieldUsage2.NotInUse, copy[2].ParameterFieldUsage2);
+            Assert.Empty(CrystalParameterFieldHelper.DeserialiseCrystalParameters(CrystalParameterFieldHelper.SerialiseCrystalParameters(null)));
         }
 
         [Theory]
