@@ -23,8 +23,7 @@ namespace WelreRia.GuiGenerator
             using (MemoryStream ms = new MemoryStream())
             {
                 xmlSerializer.Serialize(ms, clientParameters);
-                byte[] inMemReport = ms.ToArray();
-                return inMemReport;
+                return ms.ToArray();
             }
         }
 
@@ -172,9 +171,7 @@ namespace WelreRia.GuiGenerator
             using (MemoryStream ms = new MemoryStream())
             {
                 xmlSerializer.Serialize(ms, queryInfoList);
-                string xmlResult = FromMemoryStreamToString(ms);
-                xmlResult = ToStandardXml(xmlResult);
-                return xmlResult;
+                return ToStandardXml(FromMemoryStreamToString(ms));
             }
         }
 
@@ -236,16 +233,14 @@ namespace WelreRia.GuiGenerator
             List<ParameterField> serialisedParameterList = new List<ParameterField>();
             for (int i = 0; i < report.ParameterFields.Count; i++)
             {
-                var crystalParameterField = report.ParameterFields[i];
-                serialisedParameterList.Add(crystalParameterField);
+                serialisedParameterList.Add(report.ParameterFields[i]);
             }
 
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<ParameterField>));
             using (MemoryStream ms = new MemoryStream())
             {
                 xmlSerializer.Serialize(ms, serialisedParameterList);
-                byte[] inMemReport = ms.ToArray();
-                return inMemReport;
+                return ms.ToArray();
             }
         }
 
@@ -324,8 +319,7 @@ namespace WelreRia.GuiGenerator
             ms.Position = 0;
             using (var sr = new StreamReader(ms))
             {
-                var result = sr.ReadToEnd();
-                return result;
+                return sr.ReadToEnd();
             }
         }
 
@@ -537,8 +531,7 @@ namespace WelreRia.GuiGenerator
                     };
 
                 default:
-                    var exception = new Exception("GetActualRangeValue default case invoked unexpectedly - ParameterValueKind to be catered for?");
-                    throw exception;
+                    throw new Exception("GetActualRangeValue default case invoked unexpectedly - ParameterValueKind to be catered for?");
             }
         }
 
@@ -594,8 +587,7 @@ namespace WelreRia.GuiGenerator
                     };
 
                 default:
-                    var exception = new Exception("GetActualDiscreteValue default case invoked unexpectedly - ParameterValueKind to be catered for?");
-                    throw exception;
+                    throw new Exception("GetActualDiscreteValue default case invoked unexpectedly - ParameterValueKind to be catered for?");
             }
         }
 

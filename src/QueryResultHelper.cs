@@ -25,10 +25,9 @@ namespace WelreRia.GuiGenerator
                 //ensure that we don't have any of the predefined sql strings remaining
                 if (sql.Contains("##hiarcs{AAB888D2-1CE6-4840-990A-4EFB8DA75029}##"))
                 {
-                    string message = string.Format("{1}{0}{2}", Environment.NewLine,
+                    queryResultList.ExceptionErrorMessage = string.Format("{1}{0}{2}", Environment.NewLine,
                         "All Hierarchical Link Column Names must be specified.",
                         "Note that the Hierarchical Link Column Names must be delimited by a ';' character.");
-                    queryResultList.ExceptionErrorMessage = message;
                     return queryResultList;
                 }
             }
