@@ -478,13 +478,10 @@ namespace WelreRia.GuiGenerator
             switch (parameterField.ParameterValueType)
             {
                 case ParameterValueKind.DateParameter:
-                    DateTime dateParameterStartValue = DateTime.Parse(startValue);
-                    DateTime dateParameterEndValue = DateTime.Parse(endValue);
-
                     return new ParameterRangeValue
                     {
-                        StartValue = dateParameterStartValue,
-                        EndValue = dateParameterEndValue
+                        StartValue = DateTime.Parse(startValue),
+                        EndValue = DateTime.Parse(endValue)
                     };
 
                 case ParameterValueKind.StringParameter:
@@ -509,25 +506,17 @@ namespace WelreRia.GuiGenerator
                     };
 
                 case ParameterValueKind.DateTimeParameter:
-                    DateTime dateTimeParameterStartValue = DateTime.Parse(startValue);
-                    DateTime dateTimeParameterEndValue = DateTime.Parse(endValue);
-
                     return new ParameterRangeValue
                     {
-                        StartValue = dateTimeParameterStartValue,
-                        EndValue = dateTimeParameterEndValue
+                        StartValue = DateTime.Parse(startValue),
+                        EndValue = DateTime.Parse(endValue)
                     };
 
                 case ParameterValueKind.TimeParameter:
-                    DateTime timeParameterStartValue = DateTime.Parse(startValue);
-                    DateTime timeParameterEndValue = DateTime.Parse(endValue);
-                    string timeParameterSV = GetTimeByFormat(timeParameterStartValue.TimeOfDay);
-                    string timeParameterEV = GetTimeByFormat(timeParameterEndValue.TimeOfDay);
-
                     return new ParameterRangeValue
                     {
-                        StartValue = timeParameterSV,
-                        EndValue = timeParameterEV
+                        StartValue = GetTimeByFormat(DateTime.Parse(startValue).TimeOfDay),
+                        EndValue = GetTimeByFormat(DateTime.Parse(endValue).TimeOfDay)
                     };
 
                 default:
@@ -540,10 +529,9 @@ namespace WelreRia.GuiGenerator
             switch (parameterField.ParameterValueType)
             {
                 case ParameterValueKind.DateParameter:
-                    DateTime dateParameterStartValue = DateTime.Parse(startValue);
                     return new ParameterDiscreteValue
                     {
-                        Value = dateParameterStartValue
+                        Value = DateTime.Parse(startValue)
                     };
 
                 case ParameterValueKind.StringParameter:
@@ -565,25 +553,21 @@ namespace WelreRia.GuiGenerator
                     };
 
                 case ParameterValueKind.DateTimeParameter:
-                    DateTime dateTimeParameterStartValue = DateTime.Parse(startValue);
                     return new ParameterDiscreteValue
                     {
-                        Value = dateTimeParameterStartValue
+                        Value = DateTime.Parse(startValue)
                     };
 
                 case ParameterValueKind.TimeParameter:
-                    DateTime timeParameterStartValue = DateTime.Parse(startValue);
-                    string timeParameterSV = GetTimeByFormat(timeParameterStartValue.TimeOfDay);
                     return new ParameterDiscreteValue
                     {
-                        Value = timeParameterSV
+                        Value = GetTimeByFormat(DateTime.Parse(startValue).TimeOfDay)
                     };
 
                 case ParameterValueKind.BooleanParameter:
-                    bool booleanParameterStartValue = bool.Parse(startValue);
                     return new ParameterDiscreteValue
                     {
-                        Value = booleanParameterStartValue
+                        Value = bool.Parse(startValue)
                     };
 
                 default:
